@@ -1,0 +1,167 @@
+using System;
+using System.Windows.Forms;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using System.Collections.Generic;
+
+namespace Cloudflare_Dynamic_IP
+{
+    class DataClass
+    {
+        #region Functions
+
+        private static async Task<string> GetPageContentInString(string url)
+        {
+            try
+            {
+                HttpClient client = new HttpClient();
+                HttpResponseMessage response = await client.GetAsync(url);
+
+                response.EnsureSuccessStatusCode();
+
+                return await response.Content.ReadAsStringAsync();
+            }
+            catch (Exception e)
+            {
+                // Failures come back as ordinary strings starting with "Error"; callers detect
+                // them by comparing the first five characters, so this prefix must not change.
+                return string.Format("Error : {0}", e.Message);
+            }
+        }
+
+        #endregion Functions
+
+        #region Callbacks&Delegates
+
+        private delegate void AddItemCallback(ListView lv, ListViewItem item);
+        private static void AddItem(ListView lv, ListViewItem item)
+        {
+            if (lv.InvokeRequired)
+            {
+                AddItemCallback d = new AddItemCallback(AddItem);
+                lv.Invoke(d, new object[] { lv, item });
+            }
+            else
+            {
+                lv.Items.Add(item);
+            }
+        }
+
+        #endregion Callbacks&Delegates
+
+        #region Functions
+
+        public static async Task<string> GetPublicIP()
+        {
+            string result = await GetPageContentInString("http://checkip.dyndns.org/");
+            // Substring(0, 5) throws if the response body is shorter than five characters, so an
+            // empty success body fails here rather than being treated as an error.
+            if (String.Compare(result.Substring(0, 5), "Error") != 0)
+            {
+                int first = result.IndexOf("Address: ");
+                int last = result.LastIndexOf("</body>");
+
+                IPAddress address;
+                if (first >= 0 && last > first + 9
+                    && IPAddress.TryParse(result.Substring(first + 9, last - first - 9).Trim(), out address))
+                {
+                    return address.ToString();
+                }
+
+                return "Error : Could not read a valid IP address from the response.";
+            }
+            else
+            {
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// Records are added in the order returned; ChangeDomainRecords later reads the sub items
+        /// by position (2 name, 3 type, 5 service_mode), so the column order below must stay as is.
+        /// </summary>
+        public static async Task<string> GetDomainRecords(string tkn, string email, string z, ListView list)
+        {
+            var contentString = await GetPageContentInString(String.Format("https://www.cloudflare.com/api_json.html?a=rec_load_all&tkn={0}&email={1}&z={2}", tkn, email, z));
+            if (String.Compare(contentString.Substring(0, 5), "Error") != 0)
+            {
+                var content = JObject.Parse(contentString);
+                if (String.Compare((string)content["result"], "success") == 0)
+                {
+                    // Clearing happens only on a successful reply, so a failed load leaves the
+                    // previous list in place.
+                    list.Items.Clear();
+                    // The loop trusts "count"; if it exceeds the number of entries in "objs",
+                    // indexing past the end throws.
+                    for (int i = 0; i < (int)content["response"]["recs"]["count"]; i++)
+                    {
+                        var newItem = new ListViewItem();
+                        newItem.Text = (string)content["response"]["recs"]["objs"][i]["rec_id"];
+                        newItem.SubItems.Add((string)content["response"]["recs"]["objs"][i]["zone_name"]);
+                        newItem.SubItems.Add((string)content["response"]["recs"]["objs"][i]["name"]);
+                        newItem.SubItems.Add((string)content["response"]["recs"]["objs"][i]["type"]);
+                        newItem.SubItems.Add((string)content["response"]["recs"]["objs"][i]["content"]);
+                        newItem.SubItems.Add((string)content["response"]["recs"]["objs"][i]["service_mode"]);
+
+                        // Routed through AddItem so the add happens on the thread that owns the
+                        // ListView.
+                        AddItem(list, newItem);
+                    }
+                    return "Finished! Got Domain Records!";
+                }
+                else if (String.Compare((string)content["result"], "error") == 0)
+                {
+                    return String.Format("Error! Getting Domain Records. Message : {0}", (string)content["msg"]);
+                }
+                else
+                {
+                    return "Unknown Error!";
+                }
+            }
+            else
+            {
+                return contentString;
+            }
+        }
+
+        public static async Task<string[]> ChangeDomainRecords(string tkn, string email, string z, ListView list, string Ip)
+        {
+            List<string> items = new List<string>();
+            foreach (ListViewItem item in list.Items)
+            {
+                // Every listed record gets the same address as its content, whatever its type;
+                // ttl=1 is sent for all of them.
+                var result = String.Format("https://www.cloudflare.com/api_json.html?a=rec_edit&tkn={0}&email={1}&z={2}&ttl=1&service_mode={3}&type={4}&name={5}&content={6}&id={7}", tkn, email, z, item.SubItems[5].Text, item.SubItems[3].Text, item.SubItems[2].Text, Ip, item.Text);
+                var contentstring = await GetPageContentInString(result);
+
+                // One failed record adds a message and the loop continues, so the result holds one
+                // message per list item.
+                if (String.Compare(contentstring.Substring(0, 5), "Error") != 0)
+                {
+                    var content = JObject.Parse(contentstring);
+                    if (String.Compare((string)content["result"], "success") == 0)
+                    {
+                        items.Add(String.Format("Finished! Updated {0} Record!", item.Text));
+                    }
+                    else if (String.Compare((string)content["result"], "error") == 0)
+                    {
+                        items.Add(String.Format("Error! Updating {0} Record. Message : {1}", item.Text, (string)content["msg"]));
+                    }
+                    else
+                    {
+                        items.Add("Unknown Error!");
+                    }
+                }
+                else
+                {
+                    items.Add(contentstring);
+                }
+            }
+
+            return items.ToArray();
+        }
+        #endregion Functions
+    }
+}
