@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
+using System.Configuration;
 
 namespace Cloudflare_Dynamic_IP
 {
@@ -55,10 +56,8 @@ namespace Cloudflare_Dynamic_IP
 
         public static async Task<string> GetPublicIP()
         {
-            string result = await GetPageContentInString("http://checkip.dyndns.org/");
-            // Substring(0, 5) throws if the response body is shorter than five characters, so an
-            // empty success body fails here rather than being treated as an error.
-            if (String.Compare(result.Substring(0, 5), "Error") != 0)
+            string result = await GetPageContentInString(ConfigurationManager.AppSettings["CheckIpUrl"]);
+            if (!result.StartsWith("Error"))
             {
                 int first = result.IndexOf("Address: ");
                 int last = result.LastIndexOf("</body>");
@@ -84,7 +83,7 @@ namespace Cloudflare_Dynamic_IP
         /// </summary>
         public static async Task<string> GetDomainRecords(string tkn, string email, string z, ListView list)
         {
-            var contentString = await GetPageContentInString(String.Format("https://www.cloudflare.com/api_json.html?a=rec_load_all&tkn={0}&email={1}&z={2}", tkn, email, z));
+            var contentString = await GetPageContentInString(String.Format("{3}?a=rec_load_all&tkn={0}&email={1}&z={2}", tkn, email, z, ConfigurationManager.AppSettings["ApiUrl"]));
             if (String.Compare(contentString.Substring(0, 5), "Error") != 0)
             {
                 var content = JObject.Parse(contentString);
@@ -93,9 +92,7 @@ namespace Cloudflare_Dynamic_IP
                     // Clearing happens only on a successful reply, so a failed load leaves the
                     // previous list in place.
                     list.Items.Clear();
-                    // The loop trusts "count"; if it exceeds the number of entries in "objs",
-                    // indexing past the end throws.
-                    for (int i = 0; i < (int)content["response"]["recs"]["count"]; i++)
+                    for (int i = 0; i < ((JArray)content["response"]["recs"]["objs"]).Count; i++)
                     {
                         var newItem = new ListViewItem();
                         newItem.Text = (string)content["response"]["recs"]["objs"][i]["rec_id"];
@@ -133,7 +130,7 @@ namespace Cloudflare_Dynamic_IP
             {
                 // Every listed record gets the same address as its content, whatever its type;
                 // ttl=1 is sent for all of them.
-                var result = String.Format("https://www.cloudflare.com/api_json.html?a=rec_edit&tkn={0}&email={1}&z={2}&ttl=1&service_mode={3}&type={4}&name={5}&content={6}&id={7}", tkn, email, z, item.SubItems[5].Text, item.SubItems[3].Text, item.SubItems[2].Text, Ip, item.Text);
+                var result = String.Format("{8}?a=rec_edit&tkn={0}&email={1}&z={2}&ttl=1&service_mode={3}&type={4}&name={5}&content={6}&id={7}", tkn, email, z, item.SubItems[5].Text, item.SubItems[3].Text, item.SubItems[2].Text, Ip, item.Text, ConfigurationManager.AppSettings["ApiUrl"]);
                 var contentstring = await GetPageContentInString(result);
 
                 // One failed record adds a message and the loop continues, so the result holds one
