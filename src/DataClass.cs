@@ -17,12 +17,13 @@ namespace Cloudflare_Dynamic_IP
         {
             try
             {
-                HttpClient client = new HttpClient();
-                HttpResponseMessage response = await client.GetAsync(url);
+                using (HttpClient client = new HttpClient())
+                using (HttpResponseMessage response = await client.GetAsync(url))
+                {
+                    response.EnsureSuccessStatusCode();
 
-                response.EnsureSuccessStatusCode();
-
-                return await response.Content.ReadAsStringAsync();
+                    return await response.Content.ReadAsStringAsync();
+                }
             }
             catch (Exception e)
             {
@@ -128,13 +129,17 @@ namespace Cloudflare_Dynamic_IP
             List<string> items = new List<string>();
             foreach (ListViewItem item in list.Items)
             {
-                // Every listed record gets the same address as its content, whatever its type;
+                // Only A records get the address as their content; other types are left as they are.
                 // ttl=1 is sent for all of them.
+                if (String.Compare(item.SubItems[3].Text, "A") != 0)
+                {
+                    continue;
+                }
                 var result = String.Format("{8}?a=rec_edit&tkn={0}&email={1}&z={2}&ttl=1&service_mode={3}&type={4}&name={5}&content={6}&id={7}", tkn, email, z, item.SubItems[5].Text, item.SubItems[3].Text, item.SubItems[2].Text, Ip, item.Text, ConfigurationManager.AppSettings["ApiUrl"]);
                 var contentstring = await GetPageContentInString(result);
 
                 // One failed record adds a message and the loop continues, so the result holds one
-                // message per list item.
+                // message per A record.
                 if (String.Compare(contentstring.Substring(0, 5), "Error") != 0)
                 {
                     var content = JObject.Parse(contentstring);

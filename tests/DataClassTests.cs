@@ -36,7 +36,7 @@ namespace Tests
 
             Assert.Equal("Finished! Got Domain Records!", await DataClass.GetDomainRecords(Token, Email, Zone, list));
 
-            Assert.Equal(new[] { "101", "102", "103", "104" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+            Assert.Equal(new[] { "101", "102", "103", "104", "105" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
             Assert.Equal(new[] { "103", "example.com", "blog.example.com", "CNAME", "example.com", "0" }, Row(list.Items[2]));
             Assert.Equal("1", list.Items[0].SubItems[5].Text);
         }
@@ -54,20 +54,16 @@ namespace Tests
         }
 
         [Fact]
-        public async Task ChangeDomainRecordsUpdatesEachRecordAndGoesOnPastRefusals()
+        public async Task ChangeDomainRecordsUpdatesOnlyTheARecords()
         {
             ListView list = new ListView();
             await DataClass.GetDomainRecords(Token, Email, Zone, list);
 
             string[] messages = await DataClass.ChangeDomainRecords(Token, Email, Zone, list, "192.0.2.44");
 
-            Assert.Equal("Finished! Updated 101 Record!", messages[0]);
-            Assert.Equal("Finished! Updated 102 Record!", messages[1]);
-            Assert.StartsWith("Error! Updating 103 Record. Message : ", messages[2]);
-            Assert.StartsWith("Error! Updating 104 Record. Message : ", messages[3]);
-            Assert.Equal(4, messages.Length);
+            Assert.Equal(new[] { "Finished! Updated 101 Record!", "Finished! Updated 102 Record!" }, messages);
             await DataClass.GetDomainRecords(Token, Email, Zone, list);
-            Assert.Equal(new[] { "192.0.2.44", "192.0.2.44", "example.com", "mail.example.com" },
+            Assert.Equal(new[] { "192.0.2.44", "192.0.2.44", "example.com", "mail.example.com", "v=spf1 mx -all" },
                 list.Items.Cast<ListViewItem>().Select(i => i.SubItems[4].Text));
         }
     }
