@@ -135,8 +135,8 @@ namespace Cloudflare_Dynamic_IP
                 {
                     continue;
                 }
-                var result = String.Format("{8}?a=rec_edit&tkn={0}&email={1}&z={2}&ttl=1&service_mode={3}&type={4}&name={5}&content={6}&id={7}", tkn, email, z, item.SubItems[5].Text, item.SubItems[3].Text, item.SubItems[2].Text, Ip, item.Text, ConfigurationManager.AppSettings["ApiUrl"]);
-                var contentstring = await GetPageContentInString(result);
+                var url = String.Format("{8}?a=rec_edit&tkn={0}&email={1}&z={2}&ttl=1&service_mode={3}&type={4}&name={5}&content={6}&id={7}", tkn, email, z, item.SubItems[5].Text, item.SubItems[3].Text, item.SubItems[2].Text, Ip, item.Text, ConfigurationManager.AppSettings["ApiUrl"]);
+                var contentstring = await GetPageContentInString(url);
 
                 // One failed record adds a message and the loop continues, so the result holds one
                 // message per A record.
